@@ -13,7 +13,7 @@ using Lucene.Net.Analysis.Pattern;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Analysis.Miscellaneous;
 using System.Net.Http;
-using ICDTextAnalyzers.UtilityClasses;
+using UtilityClasses;
 using Lucene.Net.Analysis.TokenAttributes;
 using System.Security.Cryptography.X509Certificates;
 using Lucene.Net.Support;

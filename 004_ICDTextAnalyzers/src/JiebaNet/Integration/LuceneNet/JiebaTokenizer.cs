@@ -6,6 +6,7 @@ using Lucene.Net.Analysis.TokenAttributes;
 using Lucene.Net.Analysis.Util;
 using J2N.Text;
 using JiebaNet.Segmenter;
+using Token = JiebaNet.Segmenter.Token;
 
 namespace JiebaNet.Integration.LuceneNet
 {
