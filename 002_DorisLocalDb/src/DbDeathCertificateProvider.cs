@@ -22,7 +22,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OCT;
 using OCT.Base;
-using OCT.LinearizationsNS;
 using OCT.PostCoordination;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -1386,7 +1385,7 @@ public class DbDeathCertificateProvider
 
         // Ages below five years keep single-year keys by truncation, e.g. 0.5 years (six months)
         // gives "0" and 4.9 gives "4"; these keys must match those created in InitAgeBuckets.
-        if (ay <= 4)
+        if (ay < 5)
             return ((int)ay).ToString(); // exact single-year ages 0..4
 
         if (ay >= 95)
