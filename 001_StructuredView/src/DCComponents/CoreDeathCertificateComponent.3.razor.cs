@@ -3,19 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using DorisCommon.Lib.Converter;
-using DorisCommon.Service.Converter.Converter.WordedEntityString;
-using DorisRuleEngine.AdministrativeData;
 using DorisRuleEngine.DeathCertificate.Standard;
-using DorisRuleEngine.ReferenceData;
-using DorisRuleEngine.RuleCommonAtoms.ConvertedData;
-using DorisRuleEngine.RuleCommonAtoms.ReferenceData;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
-using DorisCommon.Lib.Wrapper;
 using StructuredView;
 
 namespace DCComponents

@@ -3,7 +3,6 @@ using DorisRuleEngine;
 using DorisRuleEngine.DeathCertificate;
 using DorisRuleEngine.DeathCertificate.Standard;
 using Microsoft.AspNetCore.Components.Web;
-using CalcEngine;
 
 namespace DCComponents;
 

@@ -2,21 +2,12 @@ using System.Buffers.Text;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using System.Text.Json;
-using DorisCommon.Lib.Converter;
-using DorisCommon.Lib.Json;
-using DorisCommon.Service.Converter.Converter.WordedEntityString;
-using DorisRuleEngine.AdministrativeData;
 using DorisRuleEngine.DeathCertificate.Standard;
-using DorisRuleEngine.ReferenceData;
-using DorisRuleEngine.RuleCommonAtoms.ConvertedData;
-using DorisRuleEngine.RuleCommonAtoms.ReferenceData;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using Radzen;
 using DCComponent;
 using DCComponents.DeathCertificate;
-using DorisCommon.Lib.Wrapper;
-using DorisDumbMapperAndDocumentToCod.ElectronicCertificate;
 
 namespace DCComponents
 {

@@ -1,4 +1,3 @@
-using DorisRuleEngine.DeathCertificate.CodEdit.Standard;
 using DorisRuleEngine.DeathCertificate.Standard;
 
 namespace DCComponents

@@ -27,7 +27,6 @@ namespace DCComponents
         private List<Condition> ConditionsAutoE;
         private List<Condition> ConditionsAutoP2;
 
-        private bool UIAutoUpdateFirstLoad = false;
 
         public bool IsProcessing = false;
 
@@ -264,8 +263,8 @@ namespace DCComponents
             // source leaves the value from a previous certificate in place instead of clearing it.
             if (dcf.EstimatedAge != null && dcf.EstimatedAge != "")
             {
-                EstimatedAgeValue = DorisRuleEngine.DeathCertificate.Standard.Utils.DurationFromStandardGetValue(dcf.EstimatedAge);
-                EstimatedAgeType = DorisRuleEngine.DeathCertificate.Standard.Utils.DurationFromStandardGetType(dcf.EstimatedAge);
+                EstimatedAgeValue = Utils.DurationFromStandardGetValue(dcf.EstimatedAge);
+                EstimatedAgeType = Utils.DurationFromStandardGetType(dcf.EstimatedAge);
             }
             // DateTime.Parse uses the current culture and throws a FormatException on text it
             // cannot read, so a malformed date stops the rest of the initialisation.

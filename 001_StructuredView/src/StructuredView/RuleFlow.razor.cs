@@ -22,7 +22,7 @@ namespace StructuredView
 				// Imported once per component; later definition changes reuse this reference
 				// through OnParametersSetAsync.
 				mermaidModule = await JSRuntime.InvokeAsync<IJSObjectReference>(
-				"import", "/_content/WHO.Classifications.DCComponent/js/mermaidmodule.js"
+				"import", "/_content/CyroVik.DCComponent/js/mermaidmodule.js"
 				);
 				await mermaidModule.InvokeVoidAsync("Initialize");
 				await InvokeAsync(StateHasChanged);

@@ -25,7 +25,7 @@ public partial class RuleProgression : ComponentBase
     {
         if (firstRender)
         {
-            mermaidModule = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "/_content/Example.Classifications.DCComponent/js/mermaidmodule.js");
+            mermaidModule = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "/_content/CyroVik.DCComponent/js/mermaidmodule.js");
 
             // Call your libraries initialize function (Mermaid, other functions.)
             await mermaidModule.InvokeVoidAsync("Initialize");
