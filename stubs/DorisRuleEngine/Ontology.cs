@@ -46,8 +46,6 @@ namespace OCT.Base
         public string TheCode() => Code;
 
         public IConcept Chapter() => chapter;
-
-        public override string ToString() => Code + " " + Title;
     }
 
     public class Ontology
