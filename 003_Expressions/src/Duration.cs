@@ -75,6 +75,7 @@ namespace Expressions
                 Hours = temp.Hours;
                 Minutes = temp.Minutes;
                 Seconds = temp.Seconds;
+                IsSet = temp.IsSet;
             }
 
             /// <summary>
@@ -139,7 +140,8 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet))
+                                || (!DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -158,7 +160,8 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet))
+                                || (!DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -173,7 +176,8 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet))
+                                || (!DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -187,7 +191,8 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet))
+                                || (!DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -212,7 +217,8 @@ namespace Expressions
                             if ((Hours != 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (DateSet))
+                                || (DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -224,7 +230,8 @@ namespace Expressions
                         {
                             if ((Minutes != 0)
                                 || (Seconds > 0)
-                                || (DateSet))
+                                || (DateSet)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -232,9 +239,10 @@ namespace Expressions
                             Minutes = numberValue;
                             numberValue = -1;
                         }
-                        else if ((Char.ToLower(s[i]) == 's') || ((DateSet)))
+                        else if ((Char.ToLower(s[i]) == 's') && (!DateSet))
                         {
-                            if ((Seconds != 0))
+                            if ((Seconds != 0)
+                                || (numberValue == -1))
                             {
                                 errorOut = formatError;
                                 return;
@@ -242,7 +250,18 @@ namespace Expressions
                             Seconds = numberValue;
                             numberValue = -1;
                         }
+                        else
+                        {
+                            errorOut = formatError;
+                            return;
+                        }
                     }
+                }
+                // Digits with no designator after them are a format error.
+                if (numberValue != -1)
+                {
+                    errorOut = formatError;
+                    return;
                 }
                 // Normalization runs only after every component has been read. For example,
                 // "PT90M" ends as Hours 1, Minutes 30.
@@ -287,6 +306,7 @@ namespace Expressions
                     Weeks = (remainingDays / 7);
                     Days += (remainingDays % 7);
                     ConvertValuesMonths();
+                    ConvertValuesDays();
                 }
                 // 4 weeks plus 2 days is 30 days, one month. For example, 4W3D becomes 1M1D.
                 if ((Weeks == 4) && (Days >= 2))
@@ -540,8 +560,8 @@ namespace Expressions
 
             /// <summary>
             /// Exact calendar difference in years, months and days. The time of day is ignored and
-            /// the dates are put in order first. Borrowed days use the length of the month after
-            /// the birth month.
+            /// the dates are put in order first. Borrowed days are counted from the birth date moved
+            /// forward by the whole months.
             /// </summary>
             public static string GetPreciseInterval(string dateBirth, string dateDeath)
             {
@@ -554,7 +574,7 @@ namespace Expressions
                 }
 
                 // Example: 2020-01-15 to 2020-03-10 gives months 2 and days -5, then months 1 and
-                // days -5 + 29 = 24.
+                // days from 2020-02-15 to 2020-03-10 = 24.
                 int years = dDeath.Year - dBirth.Year;
                 int months = dDeath.Month - dBirth.Month;
                 int days = dDeath.Day - dBirth.Day;
@@ -562,7 +582,7 @@ namespace Expressions
                 if (days < 0)
                 {
                     months--;
-                    days += DateTime.DaysInMonth(dBirth.Year, (dBirth.Month % 12) + 1);
+                    days = (dDeath.Date - dBirth.Date.AddMonths(years * 12 + months)).Days;
                 }
                 if (months < 0)
                 {

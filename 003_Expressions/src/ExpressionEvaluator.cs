@@ -98,6 +98,7 @@ namespace Expressions
                     if (!IsSetValueDelegate(dt1String) || !IsSetValueDelegate(dt2String))
                     {
                         args.Result = -1;
+                        return;
                     }
                     string dtStr1 = GetStringValueDelegate(dt1String);
                     string dtStr2 = GetStringValueDelegate(dt2String);
@@ -129,6 +130,7 @@ namespace Expressions
                         if (GetStringValueDelegate(variableName) == null)
                         { 
                             args.Result = -1;
+                            return;
                         }
                         Duration duration = new Duration(GetStringValueDelegate(variableName), out FormatException error);
                         if (error != null)

@@ -32,11 +32,13 @@ namespace Expressions.Tests
         [InlineData("1Y")]
         [InlineData("P1P")]
         [InlineData("PT1D")]
+        [InlineData("P1X")]
         public void BadTextIsAFormatError(string text)
         {
             var duration = new Duration(text, out FormatException error);
             Assert.NotNull(error);
             Assert.False(duration.IsSet);
+            Assert.False(new Duration(text).IsSet);
         }
 
         [Theory]
@@ -97,6 +99,8 @@ namespace Expressions.Tests
             Assert.Equal("P1DT2H", Duration.GetInterval("2000-01-01 00:00", "2000-01-02 02:00"));
             Assert.Equal(Duration.GetPreciseInterval("2020-01-15", "2020-03-10"), Duration.GetPreciseInterval("2020-03-10", "2020-01-15"));
             Assert.Equal("P1Y11M", Duration.GetPreciseInterval("2019-03-10", "2021-02-10"));
+            Assert.Equal("P3M25D", Duration.GetPreciseInterval("2020-01-15", "2020-05-10"));
+            Assert.Equal("P1M1D", Duration.GetPreciseInterval("2020-01-31", "2020-03-01"));
             Assert.True(Duration.IsValidInterval("2000-01-01", "2000-01-01"));
             Assert.False(Duration.IsValidInterval("2001-01-01", "2000-01-01"));
             Assert.Equal(20, Duration.GetAge("2000-06-15", "2020-06-15"));

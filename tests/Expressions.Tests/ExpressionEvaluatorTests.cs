@@ -84,5 +84,13 @@ namespace Expressions.Tests
         {
             Assert.True(Create(expression).Evaluate());
         }
+
+        [Fact]
+        public void SetVariableWithoutValueGivesMinusOne()
+        {
+            var evaluator = Create("GetDurationFromDC('Empty') == -1");
+            evaluator.IsSetValueDelegate = name => true;
+            Assert.True(evaluator.Evaluate());
+        }
     }
 }
