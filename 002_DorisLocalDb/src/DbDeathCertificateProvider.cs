@@ -262,6 +262,7 @@ public class DbDeathCertificateProvider
             throw new InvalidOperationException("Error opening DorisDb", e);
         }
         context.Dispose();
+        _context?.Dispose();
         _context = new DeathCertificateContext(DorisDbFilesFolder, DorisDbFileName);
         // Certificates edited after processing are not counted as processed, so they are picked up
         // again.
@@ -677,8 +678,8 @@ public class DbDeathCertificateProvider
             ProcessingTextToCodeStatus = ProcessingStatusEnum.Processing;
             // Number of pieces rounds up, e.g. 2350 certificates with pieces of 1000 give 3.
             int noOfPieces = _count / pieceSize + (_count % pieceSize > 0 ? 1 : 0);
-            var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
-            var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
             // The pipeline overlaps work: while one batch is written on writeContext, the next is
             // read and converted on readContext, and u.Wait() keeps at most one write pending.
             // Reads and writes use separate contexts so the two tasks never share one.
@@ -911,9 +912,7 @@ public class DbDeathCertificateProvider
     public string BuildDorisDbFileName(string csvOrJsonfileName, string? nameToBeUsed)
     {
         var fileInfo = new FileInfo(csvOrJsonfileName);
-        // Replace swaps every occurrence of the extension text in the name, not only the trailing
-        // one.
-        var dbfileName = nameToBeUsed != null ? nameToBeUsed + ".dorisdb" : fileInfo.Name.Replace(fileInfo.Extension, ".dorisdb");
+        var dbfileName = nameToBeUsed != null ? nameToBeUsed + ".dorisdb" : Path.ChangeExtension(fileInfo.Name, ".dorisdb");
         return GetUnusedFileName(Path.Combine(_dorisConfig.DefaultDatasetFolder, dbfileName));
     }
 
@@ -933,8 +932,8 @@ public class DbDeathCertificateProvider
                     try
                     {
                         var number = Convert.ToInt32(r.Groups[1].Value);
-                        fileName = fileInfo.FullName.Replace(Regex.Match(fileInfo.Name, "_[0-9]+").Value,
-                                   $"_{number + 1}");
+                        fileName = Path.Combine(fileInfo.DirectoryName!, fileInfo.Name.Replace(Regex.Match(fileInfo.Name, "_[0-9]+").Value,
+                                   $"_{number + 1}"));
                     }
                     catch
                     {
@@ -977,8 +976,8 @@ public class DbDeathCertificateProvider
             // Same pipelined pattern as ProcessTextToCode: the write of batch i-1 runs while batch
             // i is read and compiled.
             int noOfPieces = _count / pieceSize + (_count % pieceSize > 0 ? 1 : 0);
-            var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
-            var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
             var dcesPrev = ProcessOneBatch(forceReprocess, readContext, 0, pieceSize);
             for (int i = 1; i < noOfPieces; i++)
             {
@@ -1007,6 +1006,7 @@ public class DbDeathCertificateProvider
             dbsi.ICDVersionUsedInProcessing = _dorisConfig.ICDVersion;
             dbsi.LanguageUsedInProcessing = _dorisConfig.TheLanguage.LanguageCode;
             _context.SaveChanges();
+            _context.Dispose();
             _context = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
             SetDbParameters();
         }
@@ -1026,8 +1026,8 @@ public class DbDeathCertificateProvider
             }
             ProcessingCodEditStatus = ProcessingStatusEnum.Processing;
             int noOfPieces = _count / pieceSize + (_count % pieceSize > 0 ? 1 : 0);
-            var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
-            var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var readContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
+            using var writeContext = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
             var dcesPrev = ProcessOneBatchCodEdit(forceReprocess, readContext, 0, pieceSize);
             for (int i = 1; i < noOfPieces; i++)
             {
@@ -1056,6 +1056,7 @@ public class DbDeathCertificateProvider
             dbsi.ICDVersionUsedInProcessing = _dorisConfig.ICDVersion;
             dbsi.LanguageUsedInProcessing = _dorisConfig.TheLanguage.LanguageCode;
             _context.SaveChanges();
+            _context.Dispose();
             _context = new DeathCertificateContext(DorisDbFilesFolder, _context.DbFileName);
             SetDbParameters();
         }
@@ -1108,7 +1109,10 @@ public class DbDeathCertificateProvider
             _dorisConfig.TheDorisEngine.Compile(dcs, true, false, true);
             dces[j].UpdateComputedDorisValues(dcs);
             // Clearing Edited together with setting Processed takes the certificate out of the
-            // non-forced selection on the next run.
+            // non-forced selection on the next run; an edit still unchecked by cod-edit is marked
+            // for that pass.
+            if (dces[j].Edited)
+                dces[j].ProcessedCodEdit = false;
             dces[j].Processed = true;
             dces[j].Edited = false;
         });
@@ -1139,8 +1143,10 @@ public class DbDeathCertificateProvider
                 (dces[j], _dorisConfig.TheDorisEngine.EngineSupport, true, false, false);
             _dorisConfig.TheCodEditEngine.Compile(dcs, "en");
             dces[j].UpdateComputedCodEditValues(dcs);
-            // ProcessedCodEdit is tracked apart from Processed, but Edited is cleared by both, so
-            // running one pass hides an edit from the other pass's non-forced selection.
+            // ProcessedCodEdit is tracked apart from Processed; Edited is cleared by both, so an
+            // edit not yet seen by the rule engine is marked unprocessed for that pass.
+            if (dces[j].Edited)
+                dces[j].Processed = false;
             dces[j].ProcessedCodEdit = true;
             dces[j].Edited = false;
         });
@@ -1185,7 +1191,8 @@ public class DbDeathCertificateProvider
                 .ToList();
 
             // Dynamically collect all ExtraFields keys from all records
-            var extraKeys = records.SelectMany(r => r.ExtraFields?.Keys ?? Enumerable.Empty<string>()).Distinct().ToList();
+            var extraKeys = _context.DeathCertificates.Select(r => r.ExtraFields).AsEnumerable()
+                .SelectMany(e => e?.Keys ?? Enumerable.Empty<string>()).Distinct().ToList();
 
             // Write header: core fields + extra fields
             foreach (var prop in props)
@@ -1217,12 +1224,10 @@ public class DbDeathCertificateProvider
                     }
                     await csvWriter.NextRecordAsync();
                 }
+                RecordsInFileBeingExported += records.Count;
                 skip += take;
                 records = _context.DeathCertificates.OrderBy(dc => dc.Id).Skip(skip).Take(take)
                     .ToList();
-                // The counter grows by the size of the next page, so the first page is not
-                // included in the count.
-                RecordsInFileBeingExported += records.Count;
             }
         }
 

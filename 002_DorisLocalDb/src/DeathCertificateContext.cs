@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using System.Collections.Generic;
 using System.Text.Json;
 
@@ -44,13 +45,17 @@ public class DeathCertificateContext : DbContext
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        // ExtraFields is kept as one JSON text column; a change inside the dictionary is only
-        // saved if EF sees the property as changed.
+        // ExtraFields is kept as one JSON text column; the comparer snapshots the dictionary by its
+        // JSON, so a change inside the dictionary is saved too.
         modelBuilder.Entity<DeathCertificateEntity>()
                     .Property(p => p.ExtraFields)
                     .HasConversion(
                         v => JsonSerializer.Serialize(v, new JsonSerializerOptions()),
-                        v => JsonSerializer.Deserialize<Dictionary<string, string>?>(v, new JsonSerializerOptions()));
+                        v => JsonSerializer.Deserialize<Dictionary<string, string>?>(v, new JsonSerializerOptions()),
+                        new ValueComparer<Dictionary<string, string>?>(
+                            (a, b) => JsonSerializer.Serialize(a, new JsonSerializerOptions()) == JsonSerializer.Serialize(b, new JsonSerializerOptions()),
+                            v => JsonSerializer.Serialize(v, new JsonSerializerOptions()).GetHashCode(),
+                            v => JsonSerializer.Deserialize<Dictionary<string, string>?>(JsonSerializer.Serialize(v, new JsonSerializerOptions()), new JsonSerializerOptions())));
 
         // Id is indexed but is not the key; Internal_Id is, so duplicate Id values are not
         // prevented by this index.

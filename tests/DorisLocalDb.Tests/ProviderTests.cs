@@ -111,6 +111,7 @@ namespace DorisLocalDb.Tests
             k1.Edited = true;
             provider.EntryEdited(k1);
             await provider.SaveChangesAsync();
+            provider.ProcessCodEdit(false);
             provider.Process(false);
             var reopened = await Reopened(provider);
             Assert.Equal("BA41", Certificate(reopened, "K1").UnderlyingCauseOfDeathComputed);
@@ -125,6 +126,7 @@ namespace DorisLocalDb.Tests
             provider.Process(true);
             string csv = await provider.ExportToCsv(folder, "certificates");
             Assert.Equal(Path.Combine(folder, "certificates_2.csv"), csv);
+            Assert.Equal(3, provider.RecordsInFileBeingExported);
             Assert.Contains("K2,,,,,2,,2024-03-03,P82Y,Pneumonia due to chronic obstructive pulmonary disease", File.ReadAllText(csv));
             string excel = await provider.ExportToExcel(folder, "certificates");
             var rows = MiniExcel.Query(excel, useHeaderRow: true).Cast<IDictionary<string, object>>().ToList();
@@ -146,6 +148,9 @@ namespace DorisLocalDb.Tests
             provider.EntryEdited(k3);
             await provider.SaveChangesAsync();
             Assert.Equal("2", Certificate(await Reopened(provider), "K3").Sex);
+            k3.ExtraFields["Region"] = "West";
+            await provider.SaveChangesAsync();
+            Assert.Equal("West", Certificate(await Reopened(provider), "K3").ExtraFields["Region"]);
         }
 
         [Fact]
@@ -228,6 +233,23 @@ namespace DorisLocalDb.Tests
             Assert.Equal(Path.Combine(folder, "data_2.csv"), DbDeathCertificateProvider.GetUnusedFileName(file));
             File.WriteAllText(Path.Combine(folder, "data_2.csv"), "");
             Assert.Equal(Path.Combine(folder, "data_3.csv"), DbDeathCertificateProvider.GetUnusedFileName(file));
+            string numbered = Path.Combine(folder, "run_2", "data_2.csv");
+            Directory.CreateDirectory(Path.GetDirectoryName(numbered)!);
+            File.WriteAllText(numbered, "");
+            Assert.Equal(Path.Combine(folder, "run_2", "data_3.csv"), DbDeathCertificateProvider.GetUnusedFileName(numbered));
+        }
+
+        [Fact]
+        public async Task CsvExportHasTheExtraColumnsOfLaterPages()
+        {
+            var provider = await Imported("CertificateKey\n" + string.Concat(Enumerable.Range(1, 1001).Select(i => $"K{i}\n")));
+            var last = Certificate(provider, "K1001");
+            last.ExtraFields = new Dictionary<string, string> { ["Region"] = "North" };
+            provider.EntryEdited(last);
+            await provider.SaveChangesAsync();
+            string[] lines = File.ReadAllLines(await provider.ExportToCsv(folder, "export"));
+            Assert.EndsWith(",Region", lines[0]);
+            Assert.EndsWith(",North", lines[1001]);
         }
 
         [Fact]
