@@ -6,6 +6,7 @@ using DorisRuleEngine.CodEditEngine;
 using DorisRuleEngine.DeathCertificate.Standard;
 using Microsoft.Extensions.DependencyInjection;
 using Radzen;
+using Radzen.Blazor;
 using StructuredView;
 using Xunit;
 
@@ -154,6 +155,20 @@ namespace DCComponent.Tests
             var entity = dependency.Certificate;
             Assert.Equal(("", "", "", "P82Y", null), (entity.Sex, entity.MannerOfDeath, entity.SurgeryWasPerformed, entity.EstimatedAge, entity.DateBirth));
             Assert.Equal("2024-03-03", entity.DateDeath);
+        }
+
+        [Fact]
+        public void ClearedDatesAreSaved()
+        {
+            Certificate("K1").SurgeryDate = "2023-11-01";
+            Certificate("K1").MannerOfDeathDateOfExternalCauseOrPoisoning = "2023-11-02";
+            var cut = Show("K1");
+            foreach (var picker in cut.FindComponents<RadzenDatePicker<DateTime?>>().Where(d => d.Instance.Name.EndsWith("SurgeryDate") || d.Instance.Name.EndsWith("Poisoning")))
+            {
+                cut.InvokeAsync(() => picker.Instance.ValueChanged.InvokeAsync(null));
+            }
+            ClickButton(cut, "Save");
+            Assert.Equal((null, null), (dependency.Certificate.SurgeryDate, dependency.Certificate.MannerOfDeathDateOfExternalCauseOrPoisoning));
         }
 
         [Fact]

@@ -56,6 +56,30 @@ namespace ICDTextAnalyzers.Tests
                 Assert.NotEmpty(tokens);
                 Assert.DoesNotContain(stopWord, tokens);
             }
+            if (language is not ("zh" or "th" or "ja" or "la"))
+            {
+                // The hyphen list sees hyphenated words whole (German indexing splits at word
+                // boundaries); the broader preset adds broader terms.
+                if (language != "de")
+                    Assert.Contains("zzq", repository.TokenizeAsList("aa-bb", "icdanalyzer"));
+                Assert.Contains("zzb", repository.TokenizeAsList("qqx", "icdanalyzer-find-broader-alternatives"));
+                Assert.DoesNotContain("zzb", repository.TokenizeAsList("qqx", "icdanalyzer"));
+            }
+        }
+
+        [Fact]
+        public async Task ChineseTokensEndAtTheLengthOfTheText()
+        {
+            var repository = new AnalyzerResourcesRepository();
+            await repository.InitializeAsync(WriteConfFolder("zh", "的", "a,b"), null, "zh");
+            using var stream = ICDAnalyzerZH.GetAnalyzer("icdanalyzer", repository).GetTokenStream("text", "心梗的患者");
+            var offset = stream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.IOffsetAttribute>();
+            stream.Reset();
+            while (stream.IncrementToken())
+            {
+            }
+            stream.End();
+            Assert.Equal(5, offset.EndOffset);
         }
 
         [Fact]
@@ -84,6 +108,8 @@ namespace ICDTextAnalyzers.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, "stopwords.txt"), new[] { stopWord });
             File.WriteAllLines(Path.Combine(folder, "_synonyms_nohyphen.txt"), new[] { synonym });
+            File.WriteAllLines(Path.Combine(folder, "_synonyms_hyphen.txt"), new[] { "aa-bb => zzq" });
+            File.WriteAllLines(Path.Combine(folder, "synonyms_broader.txt"), new[] { "qqx,zzb" });
             if (HunspellWords.TryGetValue(language, out var hunspell))
             {
                 // One word and one suffix rule: the suffixed form stems to the word.

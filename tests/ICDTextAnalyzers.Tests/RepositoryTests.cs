@@ -120,5 +120,21 @@ namespace ICDTextAnalyzers.Tests
             Assert.True(File.Exists(Path.Combine(folder, "inside.txt")));
             Assert.False(Directory.Exists(Path.Combine(folder, "..", "cache2")));
         }
+
+        [Fact]
+        public void ZipWithAnEmptyDestinationExtractsIntoTheWorkingFolder()
+        {
+            string name = "icdta-" + Guid.NewGuid().ToString("N") + ".txt";
+            using var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                zip.CreateEntry(name);
+            }
+            stream.Position = 0;
+            using var archive = new ZipArchive(stream);
+            archive.MyExtractToDirectory("", true);
+            Assert.True(File.Exists(name));
+            File.Delete(name);
+        }
     }
 }

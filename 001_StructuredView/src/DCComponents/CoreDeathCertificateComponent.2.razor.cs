@@ -121,6 +121,8 @@ public partial class CoreDeathCertificateComponent : ComponentBase
             // External cause and poisoning
             if (MannerOfDeathDateOfExternalCauseOrPoisoning != null)
                 dcf.MannerOfDeathDateOfExternalCauseOrPoisoning = ((DateTime)MannerOfDeathDateOfExternalCauseOrPoisoning).ToString("yyyy-MM-dd");
+            else
+                dcf.MannerOfDeathDateOfExternalCauseOrPoisoning = null;
 
             dcf.MannerOfDeathDescriptionExternalCause = MannerOfDeathDescriptionExternalCause;
             if (MannerOfDeathPlaceOfOccuranceExternalCause == -1)
@@ -134,9 +136,10 @@ public partial class CoreDeathCertificateComponent : ComponentBase
             else
                 dcf.SurgeryWasPerformed = SurgeryWasPerformed.ToString();
 
-            // A null surgery date also leaves the existing field unchanged.
             if (SurgeryDate != null)
                 dcf.SurgeryDate = ((DateTime)SurgeryDate).ToString("yyyy-MM-dd");
+            else
+                dcf.SurgeryDate = null;
 
             dcf.SurgeryReason = SurgeryReason;
 

@@ -633,9 +633,8 @@ namespace DCComponents
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(text =>
             {
                 text.AddContent(0, value);
-                // A null detail is not equal to "", so it still adds an empty " ()"; only an empty
-                // string suppresses the span.
-                if (detail != "")
+                // A null or empty detail suppresses the span.
+                if (!string.IsNullOrEmpty(detail))
                 {
                     text.OpenElement(1, "span");
                     text.AddContent(2, " (");

@@ -94,6 +94,7 @@ namespace DCComponents
 
         private async Task SetPreprocessedAsync(DeathCertificateFlat dcf)
         {
+            if (dcf == null) return;
             // The preprocessed lists take no title argument, and the fourth argument is the match
             // level rather than an interval.
             ConditionsAutoA = await GetConditionsAsync(dcf.ProcessedCauseOfDeathCodeA, dcf.ProcessedCauseOfDeathURIA, null, dcf.ProcessedCauseOfDeathMatchLevelA);

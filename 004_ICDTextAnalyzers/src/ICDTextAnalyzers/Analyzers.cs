@@ -234,8 +234,8 @@ namespace ICDTextAnalyzers
                 lastToken = new Lucene.Net.Analysis.Ar.ArabicStemFilter(lastToken ?? tokenizer);
             }
 
-            // With no filter enabled, lastToken is null.
-            return new TokenStreamComponents(tokenizer, lastToken);
+            // With no filter enabled, lastToken is null and the tokenizer is the whole chain.
+            return new TokenStreamComponents(tokenizer, lastToken ?? tokenizer);
         }
 
         /// <summary>
@@ -250,7 +250,7 @@ namespace ICDTextAnalyzers
 
                 return new ICDAnalyzerAR(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
@@ -274,8 +274,8 @@ namespace ICDTextAnalyzers
             else if (name == "icdanalyzer-find-broader-alternatives")
             {
 
-                // This preset omits hyphen synonyms and word delimiting, and it does not enable
-                // UseSynonymBroader despite its name.
+                // This preset omits hyphen synonyms and word delimiting, and adds the broader
+                // synonyms.
                 return new ICDAnalyzerAR(aRep)
                 {
                     SettingTokenizer = TokenizerEnum.StandardTokenizer,
@@ -283,6 +283,7 @@ namespace ICDTextAnalyzers
                     UseStopWordsFilter = true,
                     UseArabicNormalization = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseArabicStemmerFilter = true,
                 };
             }

@@ -125,9 +125,9 @@ namespace ICDTextAnalyzers
                     Directory.CreateDirectory(confCache);
                 }
 
-                // One client is shared by all downloads. If a download throws, Dispose is skipped
-                // because there is no using block.
-                HttpClient hc = new HttpClient();
+                // One client is shared by all downloads; the using block disposes it also when a
+                // download throws.
+                using HttpClient hc = new HttpClient();
                 await HttpHelper.GetWebFileToLocalFolderAsync(_confFolder, confCache, "stopwords.txt", hc);
                 await HttpHelper.GetWebFileToLocalFolderAsync(_confFolder, confCache, "_synonyms_hyphen.txt", hc);
                 await HttpHelper.GetWebFileToLocalFolderAsync(_confFolder, confCache, "_synonyms_nohyphen.txt", hc);
@@ -138,7 +138,6 @@ namespace ICDTextAnalyzers
                 // Must run after _languageCode and _confFolder are set, because it selects and
                 // locates the extra archive by them.
                 await LoadExtraFilesAsync(confCache, hc);
-                hc.Dispose();
             }
             else
             {
@@ -261,32 +260,32 @@ namespace ICDTextAnalyzers
                 }
                 else if (_languageCode == "kk")
                 {
-                    // The .aff and .dic streams are not disposed here.
-                    var dictionaryAffStream = new FileStream(Path.Combine(confCache, "kk_KZ.aff"), FileMode.Open);
-                    Stream dictionaryStream = new FileStream(Path.Combine(confCache, "kk_KZ.dic"), FileMode.Open);
+                    // The .aff and .dic streams are read whole by the dictionary and then disposed.
+                    using var dictionaryAffStream = new FileStream(Path.Combine(confCache, "kk_KZ.aff"), FileMode.Open);
+                    using Stream dictionaryStream = new FileStream(Path.Combine(confCache, "kk_KZ.dic"), FileMode.Open);
                     ICDAnalyzerKK._hunspellDictionary = new Lucene.Net.Analysis.Hunspell.Dictionary(dictionaryAffStream, dictionaryStream);
                 }
                 else if (_languageCode == "sk")
                 {
-                    var dictionaryAffStream = new FileStream(Path.Combine(confCache, "sk_SK.aff"), FileMode.Open);
-                    Stream dictionaryStream = new FileStream(Path.Combine(confCache, "sk_SK.dic"), FileMode.Open);
+                    using var dictionaryAffStream = new FileStream(Path.Combine(confCache, "sk_SK.aff"), FileMode.Open);
+                    using Stream dictionaryStream = new FileStream(Path.Combine(confCache, "sk_SK.dic"), FileMode.Open);
                     ICDAnalyzerSK._hunspellDictionary = new Lucene.Net.Analysis.Hunspell.Dictionary(dictionaryAffStream, dictionaryStream);
                 }
                 else if (_languageCode == "uz")
                 {
-                    var dictionaryAffStream = new FileStream(Path.Combine(confCache, "uz_UZ.aff"), FileMode.Open);
-                    Stream dictionaryStream = new FileStream(Path.Combine(confCache, "uz_UZ.dic"), FileMode.Open);
+                    using var dictionaryAffStream = new FileStream(Path.Combine(confCache, "uz_UZ.aff"), FileMode.Open);
+                    using Stream dictionaryStream = new FileStream(Path.Combine(confCache, "uz_UZ.dic"), FileMode.Open);
                     ICDAnalyzerUZ._hunspellDictionary = new Lucene.Net.Analysis.Hunspell.Dictionary(dictionaryAffStream, dictionaryStream);
                 }
                 else if (_languageCode == "mn")
                 {
-                    var dictionaryAffStream = new FileStream(Path.Combine(confCache, "mn_MN.aff"), FileMode.Open);
-                    Stream dictionaryStream = new FileStream(Path.Combine(confCache, "mn_MN.dic"), FileMode.Open);
+                    using var dictionaryAffStream = new FileStream(Path.Combine(confCache, "mn_MN.aff"), FileMode.Open);
+                    using Stream dictionaryStream = new FileStream(Path.Combine(confCache, "mn_MN.dic"), FileMode.Open);
                     ICDAnalyzerMN._hunspellDictionary = new Lucene.Net.Analysis.Hunspell.Dictionary(dictionaryAffStream, dictionaryStream);
                 }
                 else if (_languageCode == "pl")
                 {
-                    // Unlike the Hunspell streams, this one is disposed once the stemmer table has
+                    // Like the Hunspell streams, this one is disposed once the stemmer table has
                     // been read.
                     using var inputStream = new FileStream(Path.Combine(confCache, "stemmer_20000.tbl"), FileMode.Open);
                     ICDAnalyzerPL._stempelStemmer = new Lucene.Net.Analysis.Stempel.StempelStemmer(inputStream);

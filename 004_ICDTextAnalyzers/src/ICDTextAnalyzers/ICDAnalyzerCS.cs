@@ -123,9 +123,9 @@ namespace ICDTextAnalyzers
                 result = new ASCIIFoldingFilter(result ?? source);
             }
 
-            // If no filter flag is set, result is still null here and the components carry no
-            // filter chain.
-            return new TokenStreamComponents(source, result);
+            // If no filter flag is set, result is still null here and the tokenizer is the whole
+            // chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace ICDTextAnalyzers
                 // no-hyphen lists are applied.
                 return new ICDAnalyzerCS(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -167,17 +167,18 @@ namespace ICDTextAnalyzers
                 };
             }
 
-            // Its flags match "icdanalyzer" exactly; UseSynonymBroader is not set here.
+            // The flags of "icdanalyzer" plus the broader synonyms.
             if (name == "icdanalyzer-find-broader-alternatives") //This analyzer is used to find broader synonyms
             {
                 return new ICDAnalyzerCS(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseCzechStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

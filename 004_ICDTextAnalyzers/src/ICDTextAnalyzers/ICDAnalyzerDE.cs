@@ -132,7 +132,7 @@ namespace ICDTextAnalyzers
                 result = new ASCIIFoldingFilter(result ?? source);
             }
 
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -172,18 +172,19 @@ namespace ICDTextAnalyzers
                 };
             }
 
-            // Uses StandardTokenizer rather than the indexing preset's word-boundary tokenizer, so
-            // tokens can differ between the two.
+            // Uses the hyphen-keeping pattern tokenizer rather than the indexing preset's
+            // word-boundary tokenizer, so tokens can differ between the two.
             if (name == "icdanalyzer-find-broader-alternatives") //This analyzer is used to find broader synonyms
             {
                 return new ICDAnalyzerDE(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseGermanStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

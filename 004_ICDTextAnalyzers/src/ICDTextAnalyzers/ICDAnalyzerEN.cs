@@ -128,8 +128,8 @@ namespace ICDTextAnalyzers
                 result = new ASCIIFoldingFilter(result ?? source);
             }
 
-            // With every flag off, result is null here, and the pipeline has no filter chain.
-            return new TokenStreamComponents(source, result);
+            // With every flag off, result is null here, and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerEN(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseEnglishPossesiveFilter = true,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
@@ -186,13 +186,12 @@ namespace ICDTextAnalyzers
                 };
             }
 
-            // The only preset in these analyzers that applies broader synonyms, after the
-            // no-hyphen list and before stemming.
+            // Applies broader synonyms after the no-hyphen list and before stemming.
             if (name == "icdanalyzer-find-broader-alternatives") //This analyzer is used to find broader synonyms
             {
                 return new ICDAnalyzerEN(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseEnglishPossesiveFilter = true,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,

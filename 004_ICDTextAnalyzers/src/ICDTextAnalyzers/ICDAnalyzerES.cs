@@ -115,8 +115,8 @@ namespace ICDTextAnalyzers
                 result = new ASCIIFoldingFilter(result ?? source);
             }
 
-            // With no filter enabled, result is null here.
-            return new TokenStreamComponents(source, result);
+            // With no filter enabled, result is null here and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerES(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -155,17 +155,18 @@ namespace ICDTextAnalyzers
                 };
             }
 
-            // Its flags match "icdanalyzer"; UseSynonymBroader is not set.
+            // The flags of "icdanalyzer" plus the broader synonyms.
             if (name == "icdanalyzer-find-broader-alternatives") //This analyzer is used to find broader synonyms
             {
                 return new ICDAnalyzerES(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseSpanishStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

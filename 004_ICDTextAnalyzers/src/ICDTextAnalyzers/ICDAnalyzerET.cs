@@ -116,8 +116,8 @@ namespace ICDTextAnalyzers
                 result = new ASCIIFoldingFilter(result ?? source);
             }
 
-            // If no flag is set, result is null here.
-            return new TokenStreamComponents(source, result);
+            // If no flag is set, result is null here and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerET(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -156,17 +156,18 @@ namespace ICDTextAnalyzers
                 };
             }
 
-            // Its flags match "icdanalyzer"; UseSynonymBroader is not set.
+            // The flags of "icdanalyzer" plus the broader synonyms.
             if (name == "icdanalyzer-find-broader-alternatives") //This analyzer is used to find broader synonyms
             {
                 return new ICDAnalyzerET(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseEstonianStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

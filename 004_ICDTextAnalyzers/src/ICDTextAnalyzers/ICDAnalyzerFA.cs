@@ -92,8 +92,8 @@ namespace ICDTextAnalyzers
             {
                 filter = new Lucene.Net.Analysis.Synonym.SynonymFilter(filter ?? source, _analyzerResourcesRepo.SynonymsNoHyphen, true);
             }
-            // No preset here turns on the broader or expand synonyms, so they are only used when a
-            // caller sets them.
+            // Only the broader-alternatives preset turns on the broader synonyms; the expand
+            // synonyms are only used when a caller sets them.
             if (UseSynonymBroader)
             {
                 filter = new Lucene.Net.Analysis.Synonym.SynonymFilter(filter ?? source, _analyzerResourcesRepo.SynonymsBroader, true);
@@ -121,12 +121,12 @@ namespace ICDTextAnalyzers
             }
 
             // When no flag is set, filter stays null and the tokenizer is the whole chain.
-            return new TokenStreamComponents(source, filter);
+            return new TokenStreamComponents(source, filter ?? source);
         }
 
         /// <summary>
         /// Unknown names throw rather than fall back to a default. The broader-alternatives preset
-        /// sets the same flags as "icdanalyzer".
+        /// sets the flags of "icdanalyzer" plus the broader synonyms.
         /// </summary>
         public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
@@ -134,7 +134,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerFA(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -160,12 +160,13 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerFA(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UsePersianStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

@@ -89,7 +89,7 @@ namespace ICDTextAnalyzers
             {
                 filter = new Lucene.Net.Analysis.Synonym.SynonymFilter(filter ?? source, _analyzerResourcesRepo.SynonymsNoHyphen, true);
             }
-            // No preset here turns on the broader or expand synonyms.
+            // Only the broader-alternatives preset turns on the broader synonyms.
             if (UseSynonymBroader)
             {
                 filter = new Lucene.Net.Analysis.Synonym.SynonymFilter(filter ?? source, _analyzerResourcesRepo.SynonymsBroader, true);
@@ -117,12 +117,12 @@ namespace ICDTextAnalyzers
             }
 
             // When no flag is set, filter stays null and the tokenizer is the whole chain.
-            return new TokenStreamComponents(source, filter);
+            return new TokenStreamComponents(source, filter ?? source);
         }
 
         /// <summary>
-        /// Unknown names throw. The broader-alternatives preset matches "icdanalyzer" flag for
-        /// flag.
+        /// Unknown names throw. The broader-alternatives preset sets the flags of "icdanalyzer"
+        /// plus the broader synonyms.
         /// </summary>
         public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
@@ -130,7 +130,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerHY(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -156,12 +156,13 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerHY(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseArmenianStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

@@ -50,7 +50,7 @@ namespace ICDTextAnalyzers
                 filter = new SynonymFilter(filter ?? source, _analyzerResourcesRepo.SynonymsNoHyphen, true);
             }
 
-            return new TokenStreamComponents(source, filter);
+            return new TokenStreamComponents(source, filter ?? source);
         }
 
         /// <summary>

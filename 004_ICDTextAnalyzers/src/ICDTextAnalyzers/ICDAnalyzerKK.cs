@@ -133,8 +133,8 @@ namespace ICDTextAnalyzers
                 result = result == null ? new ASCIIFoldingFilter(source) : new ASCIIFoldingFilter(result);
             }
 
-            // If no filter is enabled, result is still null here.
-            return new TokenStreamComponents(source, result);
+            // If no filter is enabled, result is still null here and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerKK(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -170,16 +170,17 @@ namespace ICDTextAnalyzers
             }
             else if (name == "icdanalyzer-find-broader-alternatives")
             {
-                // Currently has the same settings as "icdanalyzer"; the broader and expand synonym
-                // flags stay off.
+                // The settings of "icdanalyzer" plus the broader synonyms; the expand synonyms stay
+                // off.
                 return new ICDAnalyzerKK(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseKazakhStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

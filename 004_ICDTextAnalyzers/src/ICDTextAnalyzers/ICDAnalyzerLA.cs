@@ -53,7 +53,7 @@ namespace ICDTextAnalyzers
             {
                 result = result == null ? new StopFilter(LuceneVersion.LUCENE_48, source, _analyzerResourcesRepo.StopWords) : new StopFilter(LuceneVersion.LUCENE_48, result, _analyzerResourcesRepo.StopWords);
             }
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace ICDTextAnalyzers
                 result = result == null ? new ASCIIFoldingFilter(source) : new ASCIIFoldingFilter(result);
             }
 
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerMN(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -169,15 +169,16 @@ namespace ICDTextAnalyzers
             }
             else if (name == "icdanalyzer-find-broader-alternatives")
             {
-                // Currently has the same settings as "icdanalyzer".
+                // The settings of "icdanalyzer" plus the broader synonyms.
                 return new ICDAnalyzerMN(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseMongolianStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

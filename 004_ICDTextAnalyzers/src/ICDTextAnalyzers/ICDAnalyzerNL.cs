@@ -122,7 +122,7 @@ namespace ICDTextAnalyzers
                 result = result == null ? new ASCIIFoldingFilter(source) : new ASCIIFoldingFilter(result);
             }
 
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerNL(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -159,15 +159,16 @@ namespace ICDTextAnalyzers
             }
             else if (name == "icdanalyzer-find-broader-alternatives")
             {
-                // Currently has the same settings as "icdanalyzer".
+                // The settings of "icdanalyzer" plus the broader synonyms.
                 return new ICDAnalyzerNL(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseDutchStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

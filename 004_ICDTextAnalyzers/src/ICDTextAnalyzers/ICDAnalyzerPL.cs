@@ -128,7 +128,7 @@ namespace ICDTextAnalyzers
                 result = result == null ? new ASCIIFoldingFilter(source) : new ASCIIFoldingFilter(result);
             }
 
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerPL(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -163,15 +163,16 @@ namespace ICDTextAnalyzers
             }
             else if (name == "icdanalyzer-find-broader-alternatives")
             {
-                // Currently has the same settings as "icdanalyzer".
+                // The settings of "icdanalyzer" plus the broader synonyms.
                 return new ICDAnalyzerPL(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UsePolishStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

@@ -121,7 +121,7 @@ namespace ICDTextAnalyzers
                 result = result == null ? new ASCIIFoldingFilter(source) : new ASCIIFoldingFilter(result);
             }
 
-            return new TokenStreamComponents(source, result);
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerPT(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -158,15 +158,16 @@ namespace ICDTextAnalyzers
             }
             if (name == "icdanalyzer-find-broader-alternatives")
             {
-                // Currently has the same settings as "icdanalyzer".
+                // The settings of "icdanalyzer" plus the broader synonyms.
                 return new ICDAnalyzerPT(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UsePortugueseStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

@@ -145,13 +145,13 @@ namespace ICDTextAnalyzers
                 filterResult = new ASCIIFoldingFilter(filterResult ?? source);
             }
 
-            // If every filter is off, filterResult is still null when it reaches this line.
-            return new TokenStreamComponents(source, filterResult);
+            // If every filter is off, filterResult is still null here and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, filterResult ?? source);
         }
 
         /// <summary>
-        /// Maps a profile name to a configured analyzer. An unknown name throws. Broader and expand
-        /// synonyms are never enabled here.
+        /// Maps a profile name to a configured analyzer. An unknown name throws. Only the
+        /// broader-alternatives profile enables the broader synonyms; expand synonyms never are.
         /// </summary>
         public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
@@ -159,7 +159,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerRO(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -186,12 +186,13 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerRO(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseRomanianStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

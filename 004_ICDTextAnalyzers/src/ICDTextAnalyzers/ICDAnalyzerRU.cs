@@ -124,12 +124,12 @@ namespace ICDTextAnalyzers
                 filterResult = new RussianLightStemFilter(filterResult ?? source);
             }
 
-            return new TokenStreamComponents(source, filterResult);
+            return new TokenStreamComponents(source, filterResult ?? source);
         }
 
         /// <summary>
-        /// An unknown profile name throws ArgumentException. Broader and expand synonyms are never
-        /// enabled here.
+        /// An unknown profile name throws ArgumentException. Only the broader-alternatives profile
+        /// enables the broader synonyms; expand synonyms never are.
         /// </summary>
         public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
@@ -137,7 +137,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerRU(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -162,12 +162,13 @@ namespace ICDTextAnalyzers
                 // Same settings as "icdanalyzer".
                 return new ICDAnalyzerRU(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseRussianStemmerFilter = true
                 };
             }

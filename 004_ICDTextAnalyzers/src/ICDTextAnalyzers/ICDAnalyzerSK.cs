@@ -140,7 +140,7 @@ namespace ICDTextAnalyzers
                 filterResult = new ASCIIFoldingFilter(filterResult ?? source);
             }
 
-            return new TokenStreamComponents(source, filterResult);
+            return new TokenStreamComponents(source, filterResult ?? source);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerSK(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -179,12 +179,13 @@ namespace ICDTextAnalyzers
                 // Same settings as "icdanalyzer".
                 return new ICDAnalyzerSK(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseSlovakStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

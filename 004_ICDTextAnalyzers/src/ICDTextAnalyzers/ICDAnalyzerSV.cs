@@ -134,11 +134,12 @@ namespace ICDTextAnalyzers
                 filterResult = new ASCIIFoldingFilter(filterResult ?? source);
             }
 
-            return new TokenStreamComponents(source, filterResult);
+            return new TokenStreamComponents(source, filterResult ?? source);
         }
 
         /// <summary>
-        /// An unknown profile name throws. Broader and expand synonyms stay off in every profile.
+        /// An unknown profile name throws. Only the broader-alternatives profile enables the broader
+        /// synonyms; expand synonyms stay off in every profile.
         /// </summary>
         public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
@@ -146,7 +147,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerSV(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -172,12 +173,13 @@ namespace ICDTextAnalyzers
                 // Same settings as "icdanalyzer".
                 return new ICDAnalyzerSV(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseSwedishStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

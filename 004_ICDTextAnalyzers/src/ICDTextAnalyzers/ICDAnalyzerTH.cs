@@ -43,8 +43,8 @@ namespace ICDTextAnalyzers
                 result = new SynonymFilter(result ?? source, _analyzerResourcesRepo.SynonymsNoHyphen, true);
             }
 
-            // With both filters off, result is null.
-            return new TokenStreamComponents(source, result);
+            // With both filters off, result is null and the tokenizer is the whole chain.
+            return new TokenStreamComponents(source, result ?? source);
         }
 
         /// <summary>

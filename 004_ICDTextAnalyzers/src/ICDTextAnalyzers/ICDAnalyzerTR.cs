@@ -133,7 +133,7 @@ namespace ICDTextAnalyzers
                 filterResult = new ASCIIFoldingFilter(filterResult ?? source);
             }
 
-            return new TokenStreamComponents(source, filterResult);
+            return new TokenStreamComponents(source, filterResult ?? source);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace ICDTextAnalyzers
             {
                 return new ICDAnalyzerTR(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
@@ -171,12 +171,13 @@ namespace ICDTextAnalyzers
                 // Same settings as "icdanalyzer".
                 return new ICDAnalyzerTR(aRep)
                 {
-                    SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                    SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                     UseLowerCaseFilter = true,
                     UseStopWordsFilter = true,
                     UseSynonymsWithHyphenFilter = true,
                     UseWordDelimeterFilter = true,
                     UseSynonymsWithoutHyphenFilter = true,
+                    UseSynonymBroader = true,
                     UseTurkishStemmerFilter = true,
                     UseASCIIFoldingFilter = true
                 };

@@ -58,7 +58,7 @@ public class ICDAnalyzerUK : ICDAnalyzer
     {
         Tokenizer source;
         // Stays null until a filter is enabled; every step chains onto "result ?? source", so with
-        // no filters enabled the components get a null filter.
+        // no filters enabled the tokenizer is the whole chain.
         TokenStream result = null!;
 
         if (SettingTokenizer == TokenizerEnum.NoHyphenPatternTokenizer)
@@ -138,7 +138,7 @@ public class ICDAnalyzerUK : ICDAnalyzer
 
         // The tokenizer is passed separately so Lucene can reset it with a new reader when the
         // components are reused.
-        return new TokenStreamComponents(source, result);
+        return new TokenStreamComponents(source, result ?? source);
     }
 
     /// <summary>
@@ -150,7 +150,7 @@ public class ICDAnalyzerUK : ICDAnalyzer
         if (name == "icdanalyzer")
             return new ICDAnalyzerUK(aRep)
             {
-                SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                 UseLowerCaseFilter = true,
                 UseStopWordsFilter = true,
                 UseSynonymsWithHyphenFilter = true,
@@ -169,17 +169,17 @@ public class ICDAnalyzerUK : ICDAnalyzer
                 UseStopWordsFilter = true,
                 UseASCIIFoldingFilter = true
             };
-        // Currently has the same settings as "icdanalyzer"; UseSynonymBroader and UseSynonymExpand
-        // stay false.
+        // The settings of "icdanalyzer" plus UseSynonymBroader; UseSynonymExpand stays false.
         if (name == "icdanalyzer-find-broader-alternatives")
             return new ICDAnalyzerUK(aRep)
             {
-                SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                 UseLowerCaseFilter = true,
                 UseStopWordsFilter = true,
                 UseSynonymsWithHyphenFilter = true,
                 UseWordDelimeterFilter = true,
                 UseSynonymsWithoutHyphenFilter = true,
+                UseSynonymBroader = true,
                 UseUkranianStemmerFilter = true,
                 UseASCIIFoldingFilter = true
             };

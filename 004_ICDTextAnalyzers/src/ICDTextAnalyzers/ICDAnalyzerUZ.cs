@@ -126,7 +126,7 @@ public class ICDAnalyzerUZ : ICDAnalyzer
 
         // The tokenizer is passed separately so Lucene can reset it with a new reader when the
         // components are reused.
-        return new TokenStreamComponents(source, result);
+        return new TokenStreamComponents(source, result ?? source);
     }
 
     /// <summary>
@@ -138,7 +138,7 @@ public class ICDAnalyzerUZ : ICDAnalyzer
         if (name == "icdanalyzer")
             return new ICDAnalyzerUZ(aRep)
             {
-                SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                 UseLowerCaseFilter = true,
                 UseStopWordsFilter = true,
                 UseSynonymsWithHyphenFilter = true,
@@ -156,17 +156,18 @@ public class ICDAnalyzerUZ : ICDAnalyzer
                 UseLowerCaseFilter = true,
                 UseStopWordsFilter = true
             };
-        // Currently has the same settings as "icdanalyzer"; the broader and expand synonym sets
-        // are not enabled.
+        // The settings of "icdanalyzer" plus the broader synonyms; the expand synonyms are not
+        // enabled.
         if (name == "icdanalyzer-find-broader-alternatives")
             return new ICDAnalyzerUZ(aRep)
             {
-                SettingTokenizer = TokenizerEnum.StandardTokenizer,
+                SettingTokenizer = TokenizerEnum.NoHyphenPatternTokenizer,
                 UseLowerCaseFilter = true,
                 UseStopWordsFilter = true,
                 UseSynonymsWithHyphenFilter = true,
                 UseWordDelimeterFilter = true,
                 UseSynonymsWithoutHyphenFilter = true,
+                UseSynonymBroader = true,
                 UseUzbekStemmerFilter = true,
                 UseASCIIFoldingFilter = true
             };

@@ -32,8 +32,8 @@ public class ICDAnalyzerZH : ICDAnalyzer
         // long words.
         var source = new JiebaTokenizer(reader, jiebaSeg, UseSearchTokenizer);
 
-        // Stays null until a filter is enabled; with every filter off the components get a null
-        // filter.
+        // Stays null until a filter is enabled; with every filter off the tokenizer is the whole
+        // chain.
         TokenStream result = null!;
 
         //Lower case all tokens
@@ -48,7 +48,7 @@ public class ICDAnalyzerZH : ICDAnalyzer
             result = new SynonymFilter(result ?? source, _analyzerResourcesRepo.SynonymsNoHyphen, true);
 
         // Word splitting is left to Jieba; there is no stemming or accent folding for Chinese.
-        return new TokenStreamComponents(source, result);
+        return new TokenStreamComponents(source, result ?? source);
 
     }
 

@@ -111,7 +111,7 @@ public static class HttpHelper
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, webFile))
             {
                 // Send the request to the server asynchronously, using HttpCompletionOption.ResponseHeadersRead
-                HttpResponseMessage response =
+                using HttpResponseMessage response =
                     await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead)
                         .ConfigureAwait(false);
                 if (response.StatusCode == HttpStatusCode.OK)
@@ -195,7 +195,7 @@ public static class HttpHelper
     {
         Uri webUri = new Uri(webFileUrl);
         string fileName = webUri.LocalPath.Split('/').Last();
-        string webFolder = webFileUrl.Substring(0, webFileUrl.Length - fileName.Length);
+        string webFolder = new Uri(webUri, ".").AbsoluteUri;
         string localCacheFolder = Path.GetTempPath();
         
         return await GetWebFileToLocalFolderAsync(webFolder, localCacheFolder, fileName);

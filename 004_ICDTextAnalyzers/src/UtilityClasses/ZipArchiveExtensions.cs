@@ -37,7 +37,7 @@ public static class ZipArchiveExtensions
                 throw new IOException("Extracting Zip entry would have resulted in a file outside the specified destination directory.");
             }
 
-            string? directory = Path.GetDirectoryName(completeFileName);
+            string? directory = Path.GetDirectoryName(entryFullPath);
             if (!Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory!);

@@ -42,6 +42,7 @@ namespace JiebaNet.Integration.LuceneNet
             if (tokens == null)
             {
                 string total = m_input.ReadToEnd();
+                finalOffset = CorrectOffset(total.Length);
 
                 if (_useSearchTokenizer)
                 {
