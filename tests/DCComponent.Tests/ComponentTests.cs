@@ -158,14 +158,14 @@ namespace DCComponent.Tests
         }
 
         [Fact]
-        public void ClearedDatesAreSaved()
+        public async Task ClearedDatesAreSaved()
         {
             Certificate("K1").SurgeryDate = "2023-11-01";
             Certificate("K1").MannerOfDeathDateOfExternalCauseOrPoisoning = "2023-11-02";
             var cut = Show("K1");
             foreach (var picker in cut.FindComponents<RadzenDatePicker<DateTime?>>().Where(d => d.Instance.Name.EndsWith("SurgeryDate") || d.Instance.Name.EndsWith("Poisoning")))
             {
-                cut.InvokeAsync(() => picker.Instance.ValueChanged.InvokeAsync(null));
+                await cut.InvokeAsync(() => picker.Instance.ValueChanged.InvokeAsync(null));
             }
             ClickButton(cut, "Save");
             Assert.Equal((null, null), (dependency.Certificate.SurgeryDate, dependency.Certificate.MannerOfDeathDateOfExternalCauseOrPoisoning));

@@ -72,7 +72,8 @@ namespace ICDTextAnalyzers.Tests
         {
             var repository = new AnalyzerResourcesRepository();
             await repository.InitializeAsync(WriteConfFolder("zh", "的", "a,b"), null, "zh");
-            using var stream = ICDAnalyzerZH.GetAnalyzer("icdanalyzer", repository).GetTokenStream("text", "心梗的患者");
+            using var analyzer = repository.GetAnalyzer("icdanalyzer");
+            using var stream = analyzer.GetTokenStream("text", "心梗的患者");
             var offset = stream.AddAttribute<Lucene.Net.Analysis.TokenAttributes.IOffsetAttribute>();
             stream.Reset();
             while (stream.IncrementToken())
