@@ -108,7 +108,7 @@ namespace Expressions
                 // -1 means no digit has been read since the last designator.
                 int numberValue = -1;
                 // True until 'T' is read. This decides whether 'M' means months or minutes.
-                bool DateSet = true;
+                bool inDatePart = true;
                 for (int i = 0; i < s.Length; i++)
                 {
                     if (Char.IsDigit(s[i]))
@@ -140,7 +140,7 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet)
+                                || (!inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -152,7 +152,7 @@ namespace Expressions
 
 
                         }
-                        else if ((Char.ToLower(s[i]) == 'm') && (DateSet))
+                        else if ((Char.ToLower(s[i]) == 'm') && (inDatePart))
                         {
                             if ((Months != 0)
                                 || (Weeks > 0)
@@ -160,7 +160,7 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet)
+                                || (!inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -176,7 +176,7 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet)
+                                || (!inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -191,7 +191,7 @@ namespace Expressions
                                 || (Hours > 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (!DateSet)
+                                || (!inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -204,12 +204,12 @@ namespace Expressions
                         {
                             // 'T' is allowed only once, and not directly after digits. For
                             // example, "P5T" fails.
-                            if ((!DateSet) || (numberValue != -1))
+                            if ((!inDatePart) || (numberValue != -1))
                             {
                                 errorOut = formatError;
                                 return;
                             }
-                            DateSet = false;
+                            inDatePart = false;
                         }
                         else if ((Char.ToLower(s[i]) == 'h'))
                         {
@@ -217,7 +217,7 @@ namespace Expressions
                             if ((Hours != 0)
                                 || (Minutes > 0)
                                 || (Seconds > 0)
-                                || (DateSet)
+                                || (inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -226,11 +226,11 @@ namespace Expressions
                             Hours = numberValue;
                             numberValue = -1;
                         }
-                        else if ((Char.ToLower(s[i]) == 'm') && (!DateSet))
+                        else if ((Char.ToLower(s[i]) == 'm') && (!inDatePart))
                         {
                             if ((Minutes != 0)
                                 || (Seconds > 0)
-                                || (DateSet)
+                                || (inDatePart)
                                 || (numberValue == -1))
                             {
                                 errorOut = formatError;
@@ -239,7 +239,7 @@ namespace Expressions
                             Minutes = numberValue;
                             numberValue = -1;
                         }
-                        else if ((Char.ToLower(s[i]) == 's') && (!DateSet))
+                        else if ((Char.ToLower(s[i]) == 's') && (!inDatePart))
                         {
                             if ((Seconds != 0)
                                 || (numberValue == -1))

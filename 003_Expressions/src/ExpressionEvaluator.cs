@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom;
 using System.Collections.Generic;
 using System.Linq;
 using NCalc;
@@ -88,23 +87,23 @@ namespace Expressions
                         throw new ArgumentException("CalculateDurationBetweenDatesFromDC() function expects 2 variable name of dates on the death certificate.");
                     // Both arguments are variable names whose values are date strings, not the
                     // dates themselves.
-                    string dt1String = (string)args.Parameters[0].Evaluate();
-                    string dt2String = (string)args.Parameters[1].Evaluate();
-                    if (CheckVariables && !StringVariables.Contains(dt1String))
-                        throw new ArgumentException("String variable " + dt1String + " is not defined. The defined string variables are " + string.Join(",", StringVariables));
-                    if (CheckVariables && !StringVariables.Contains(dt2String))
-                        throw new ArgumentException("String variable " + dt2String + " is not defined. The defined string variables are " + string.Join(",", StringVariables));
+                    string dateVariable1 = (string)args.Parameters[0].Evaluate();
+                    string dateVariable2 = (string)args.Parameters[1].Evaluate();
+                    if (CheckVariables && !StringVariables.Contains(dateVariable1))
+                        throw new ArgumentException("String variable " + dateVariable1 + " is not defined. The defined string variables are " + string.Join(",", StringVariables));
+                    if (CheckVariables && !StringVariables.Contains(dateVariable2))
+                        throw new ArgumentException("String variable " + dateVariable2 + " is not defined. The defined string variables are " + string.Join(",", StringVariables));
 
-                    if (!IsSetValueDelegate(dt1String) || !IsSetValueDelegate(dt2String))
+                    if (!IsSetValueDelegate(dateVariable1) || !IsSetValueDelegate(dateVariable2))
                     {
                         args.Result = -1;
                         return;
                     }
-                    string dtStr1 = GetStringValueDelegate(dt1String);
-                    string dtStr2 = GetStringValueDelegate(dt2String);
+                    string date1 = GetStringValueDelegate(dateVariable1);
+                    string date2 = GetStringValueDelegate(dateVariable2);
                     // A missing value gives -1 rather than an exception, so a rule can test for
                     // absence. A real interval is never negative.
-                    if (dtStr1 == null || dtStr2 == null)
+                    if (date1 == null || date2 == null)
                     { 
                         args.Result = -1; 
                         return;
@@ -112,7 +111,7 @@ namespace Expressions
                     // GetPreciseInterval puts the dates in order itself, so swapping the arguments
                     // gives the same result. Example: 2020-01-15 and 2020-03-10 give "P1M24D",
                     // which is 2,629,800 + 2,073,600 = 4,703,400 seconds.
-                    string interval = Duration.GetPreciseInterval(dtStr1, dtStr2);
+                    string interval = Duration.GetPreciseInterval(date1, date2);
                     Duration duration = new Duration(interval, out FormatException error);
                     if (error != null)
                         throw new ArgumentException($"Parameter {interval} should be a valid ISO Duration.");
@@ -170,7 +169,7 @@ namespace Expressions
                 return (true, $"could not parse the expression '{theExpressionString}'");
             try
             {
-                bool b = (bool)TheExpression.Evaluate();
+                _ = (bool)TheExpression.Evaluate();
             }
             catch (Exception e)
             {
