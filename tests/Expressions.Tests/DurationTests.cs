@@ -13,7 +13,7 @@ namespace Expressions.Tests
         }
 
         [Fact]
-        public void E2_IsoDurations()
+        public void IsoDurations()
         {
             var duration = Parse("P1Y2M10DT2H30M");
             Assert.Equal((1, 2, 1, 3, 2, 30), (duration.Years, duration.Months, duration.Weeks, duration.Days, duration.Hours, duration.Minutes));

@@ -27,7 +27,7 @@ namespace Expressions.Tests
         }
 
         [Fact]
-        public void E1_RuleOverCertificateValues()
+        public void RuleOverCertificateValues()
         {
             var evaluator = Create("V('age') >= 18 && Vs('Sex') == '1' && IsSet('IntervalA') && !IsSet('Empty')"
                 + " && GetDurationFromDC('IntervalA') < GetDefinedDuration('P1Y')"
