@@ -242,7 +242,7 @@ namespace ICDTextAnalyzers
         /// Known names are "icdanalyzer", "icdanalyzerWOSynonyms" and
         /// "icdanalyzer-find-broader-alternatives". Any other name throws ArgumentException.
         /// </summary>
-        public static new ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
+        public static ICDAnalyzer GetAnalyzer(string name, AnalyzerResourcesRepository aRep)
         {
 
             if (name == "icdanalyzer")

@@ -98,14 +98,14 @@ public static class HttpHelper
         }
         
         // Records whether the client was created here, so finally disposes only that one.
-        bool myHttpClient = false;
+        bool ownsHttpClient = false;
 
         try
         {
             if (httpClient == null)
             {
                 httpClient = new HttpClient();
-                myHttpClient = true;
+                ownsHttpClient = true;
             }
 
             using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, webFile))
@@ -161,7 +161,7 @@ public static class HttpHelper
         }
         finally
         {
-            if (myHttpClient)
+            if (ownsHttpClient)
             {
                 httpClient!.Dispose();
             }
