@@ -43,7 +43,7 @@ namespace ICDTextAnalyzers.Tests
 
         [Theory]
         [MemberData(nameof(Languages))]
-        public async Task T1_EveryLanguageTokenizesFromALocalConfFolder(string language, string stopWord, string synonym, string text, string expected)
+        public async Task EveryLanguageTokenizesFromALocalConfFolder(string language, string stopWord, string synonym, string text, string expected)
         {
             string folder = WriteConfFolder(language, stopWord, synonym);
             var repository = new AnalyzerResourcesRepository();

@@ -38,7 +38,7 @@ namespace ICDTextAnalyzers.Tests
         }
 
         [Fact]
-        public async Task T1_EnglishPresetsWithTokenLocations()
+        public async Task EnglishPresetsWithTokenLocations()
         {
             var repository = await English();
             var located = repository.TokenizeWithTokenLocations("Infections of the diabetes", "icdanalyzer").TokensList;
@@ -53,7 +53,7 @@ namespace ICDTextAnalyzers.Tests
         }
 
         [Fact]
-        public async Task T3_MulticonditionConnectionsNormalized()
+        public async Task MulticonditionConnectionsNormalized()
         {
             var repository = await English();
             var normalized = repository.MulticonditionConnectionsNormalized;
@@ -65,7 +65,7 @@ namespace ICDTextAnalyzers.Tests
         }
 
         [Fact]
-        public async Task T4_SerialisedWithProtobufAndRebuilt()
+        public async Task SerialisedWithProtobufAndRebuilt()
         {
             var repository = await English();
             using var stream = new MemoryStream();

@@ -55,7 +55,7 @@ namespace ICDTextAnalyzers.Tests
         private void Put(string path, string text) => files[path] = System.Text.Encoding.UTF8.GetBytes(text);
 
         [Fact]
-        public async Task T2_InitialiseFromAWebConfFolder()
+        public async Task InitialiseFromAWebConfFolder()
         {
             Put("/conf/en/stopwords.txt", "the\nof");
             Put("/conf/en/_synonyms_nohyphen.txt", "copd => emphysema");
