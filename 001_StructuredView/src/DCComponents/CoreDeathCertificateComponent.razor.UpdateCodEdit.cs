@@ -1,8 +1,0 @@
-using DorisRuleEngine.DeathCertificate.Standard;
-
-namespace DCComponents
-{
-    public partial class CoreDeathCertificateComponent
-    {
-    }
-}

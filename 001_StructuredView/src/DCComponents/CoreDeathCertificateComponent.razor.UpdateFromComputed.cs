@@ -1,9 +1,0 @@
-using DorisRuleEngine.DeathCertificate.Standard;
-using Microsoft.AspNetCore.Components;
-
-namespace DCComponents
-{
-    public partial class CoreDeathCertificateComponent
-    {
-    }
-}
