@@ -69,14 +69,14 @@ namespace DCComponents
                 {
                     // A 'T' switches to time units, so the 'M' in "PT5M" is read as Minutes rather
                     // than Months.
-                    if (s[s.IndexOf(c)] == 'T')
+                    if (c == 'T')
                     {
                         isPeriod = false;
                     }
                     if (res != -1)
                     {
                         // The unit is taken from the first letter after the number's digits.
-                        return GetTypeFromChar(s[s.IndexOf(c)], isPeriod);
+                        return GetTypeFromChar(c, isPeriod);
                     }       
                 }
                 else if (c >= '0' && c <= '9')
