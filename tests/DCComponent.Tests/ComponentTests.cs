@@ -72,7 +72,7 @@ namespace DCComponent.Tests
             cut.Find("input.condition-code").Change(code);
 
         [Fact]
-        public void C1_ShowsEverySectionAndLocks()
+        public void ShowsEverySectionAndLocks()
         {
             var cut = Show("K1");
             foreach (string label in new[] { "Administrative data", "Frame A: Medical data Part 1 and 2", "Manner of death", "Surgery", "Autopsy", "Fetal or infant death", "Maternal death" })
@@ -87,7 +87,7 @@ namespace DCComponent.Tests
         }
 
         [Fact]
-        public async Task C2_EditAndSave()
+        public async Task EditAndSave()
         {
             var cut = Show("K1");
             ChangeFirstCode(cut, "CA40");
@@ -102,7 +102,7 @@ namespace DCComponent.Tests
         }
 
         [Fact]
-        public void C3_ComputeShowsTheUnderlyingCauseAndItsReports()
+        public void ComputeShowsTheUnderlyingCauseAndItsReports()
         {
             var cut = Show("K1");
             ClickButton(cut, "Compute underlying cause");
@@ -125,7 +125,7 @@ namespace DCComponent.Tests
         }
 
         [Fact]
-        public void C4_ComputeCodEditShowsItsReport()
+        public void ComputeCodEditShowsItsReport()
         {
             var cut = Show("K3");
             ClickButton(cut, "Compute cod-edit");
@@ -135,7 +135,7 @@ namespace DCComponent.Tests
         }
 
         [Fact]
-        public void C5_AutoUpdateWritesTheFormBackAfterTheFirstParameterSet()
+        public void AutoUpdateWritesTheFormBackAfterTheFirstParameterSet()
         {
             var cut = Show("K3", autoUpdate: true);
             var entity = dependency.Certificate;
