@@ -1240,12 +1240,6 @@ public class DbDeathCertificateProvider
 
         if (OpeningStatus != OpeningStatusEnum.DbOpen)
             throw new InvalidOperationException("Cannot export when Database is not open");
-        var config = new CsvConfiguration(CultureInfo.InvariantCulture)
-        {
-            HasHeaderRecord = true,
-            Delimiter = ",",
-            MissingFieldFound = null
-        };
 
         string fullFileName = Path.Combine(folderName, fileNameWOExtension + ".xlsx");
         fullFileName = GetUnusedFileName(fullFileName);
