@@ -37,7 +37,7 @@ namespace DorisLocalDb.Tests
             provider.GetDeathCertificateEntities().Single(c => c.CertificateKey == key);
 
         [Fact]
-        public async Task D1_ImportCsvWithTextToCode()
+        public async Task ImportCsvWithTextToCode()
         {
             var provider = await Imported();
             Assert.Equal(Path.Combine(folder, "certificates.dorisdb"), provider.DorisDbFullFileName);
@@ -53,7 +53,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D2_ImportJsonArray()
+        public async Task ImportJsonArray()
         {
             var provider = await Imported();
             string json = provider.ExportToJson(folder, "export");
@@ -66,7 +66,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D3_D5_D6_OpenShowsStatisticsOfProcessing()
+        public async Task OpenShowsStatisticsOfProcessing()
         {
             var provider = await Imported();
             provider.Process(true);
@@ -89,7 +89,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D4_TextToCodeOverAnOpenDatabase()
+        public async Task TextToCodeOverAnOpenDatabase()
         {
             var provider = await Imported();
             var k2 = Certificate(provider, "K2");
@@ -102,7 +102,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D5_ProcessOnlyUnprocessedOrEdited()
+        public async Task ProcessOnlyUnprocessedOrEdited()
         {
             var provider = await Imported();
             provider.Process(true);
@@ -120,7 +120,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D7_ExportsUnderUnusedNames()
+        public async Task ExportsUnderUnusedNames()
         {
             var provider = await Imported();
             provider.Process(true);
@@ -140,7 +140,7 @@ namespace DorisLocalDb.Tests
         }
 
         [Fact]
-        public async Task D8_EditAndSave()
+        public async Task EditAndSave()
         {
             var provider = await Imported();
             var k3 = Certificate(provider, "K3");
