@@ -356,11 +356,11 @@ public partial class CoreDeathCertificateComponent : ComponentBase
             // Update
             UpdateFlat(TheDeathCertificateEntity);            
             // The order matters. UpdateFlat writes the form into the entity, preprocessing runs on
-            // that result, and OnParametersSetAsync then reloads the form state from the processed
+            // that result, and LoadCertificateAsync then reloads the form state from the processed
             // entity. Exceptions from these three steps are not caught below. Only OnSaving
             // failures produce the error message.
             await UpdatePreprocessingAsync(TheDeathCertificateEntity);
-            await OnParametersSetAsync(TheDeathCertificateEntity);
+            await LoadCertificateAsync(TheDeathCertificateEntity);
             try
             {
                 await DCComponentDependency.OnSaving();

@@ -86,7 +86,7 @@ namespace DCComponents
         {
             // The entered conditions load before the preprocessed ones, so the titles and
             // intervals of lines A–E and Part 2 are set before the automatic lists are rebuilt.
-            await OnParametersSetAsync(TheDeathCertificateEntity);
+            await LoadCertificateAsync(TheDeathCertificateEntity);
             await SetPreprocessedAsync(TheDeathCertificateEntity);
         }
 
@@ -209,7 +209,7 @@ namespace DCComponents
             }
         }
 
-        private async Task OnParametersSetAsync(DeathCertificateFlat dcf)
+        private async Task LoadCertificateAsync(DeathCertificateFlat dcf)
         {
             // This runs before the null check, so an auto-update can fire even when no certificate
             // is supplied.
